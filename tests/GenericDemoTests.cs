@@ -1,0 +1,170 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using ePad_VisionDemo;
+using ePadStubs;
+using Xunit;
+
+namespace GenericEPadDemo
+{
+    /// <summary>
+    /// Jobs G1 to G8: frmMain itself, its controls found by name and clicked, with the pad
+    /// stand-ins behind it.
+    /// </summary>
+    public class GenericDemoTests : IDisposable
+    {
+        private const int Usb = 1;
+        private const int Vision = 2;
+        private frmMain m_Form = new frmMain();
+
+        public GenericDemoTests()
+        {
+            Environment.SetEnvironmentVariable("EPAD_PADS", null);
+            m_Form.Show();
+            Application.DoEvents();
+        }
+
+        public void Dispose()
+        {
+            if (!m_Form.IsDisposed)
+                m_Form.Close();
+            Application.DoEvents();
+        }
+
+        private T Get<T>(string name) where T : Control
+        {
+            return (T)m_Form.Controls[name];
+        }
+
+        private void Click(string name)
+        {
+            Get<Button>(name).PerformClick();
+            Application.DoEvents();
+        }
+
+        private void Open(int provider)
+        {
+            Get<ComboBox>("cmbDeviceList").SelectedIndex = provider;
+            Click("cmdOpenDevice");
+            Click("cmdOpenDevice");
+        }
+
+        private static void Stroke(int x1, int x2, int y)
+        {
+            for (int x = x1; x <= x2; x += 10)
+                PadWindow.Current.Pen(x, y, true);
+            PadWindow.Current.Pen(x2, y, false);
+        }
+
+        private bool Inked(int x, int y)
+        {
+            PictureBox pic = Get<PictureBox>("picSignature");
+            return Shot.Pixel(pic, pic.Width * x / 480, pic.Height * y / 272).ToArgb() == Color.Black.ToArgb();
+        }
+
+        [Fact]
+        public void G1_TheListHoldsTheControlsProvidersThenTheVisionEntry()
+        {
+            ComboBox list = Get<ComboBox>("cmbDeviceList");
+            Assert.Equal(3, list.Items.Count);
+            Assert.Matches(@"^\{[0-9A-F-]{36}\} - .*RS232", list.Items[0].ToString());
+            Assert.Matches(@"^\{[0-9A-F-]{36}\} - .*USB", list.Items[1].ToString());
+            Assert.StartsWith("{AC57EF90-C108-417f-A43B-E01613A93BD5} - ", list.Items[2].ToString());
+        }
+
+        [Fact]
+        public void G2_ExclusiveOpenIsHiddenOnlyForTheRS232Provider()
+        {
+            CheckBox exclusive = Get<CheckBox>("chkExclusive");
+            foreach (int provider in new int[] { Usb, 0, Vision })
+            {
+                Get<ComboBox>("cmbDeviceList").SelectedIndex = provider;
+                Assert.Equal(provider != 0, exclusive.Visible);
+                Assert.True(provider == 0 || exclusive.Enabled);
+            }
+        }
+
+        [Fact]
+        public void G3_SelectProviderListsItsDevicesAndClosesOneWithNone()
+        {
+            Environment.SetEnvironmentVariable("EPAD_PADS", "0");
+            foreach (int provider in new int[] { Usb, Vision })
+            {
+                Get<ComboBox>("cmbDeviceList").SelectedIndex = provider;
+                Click("cmdOpenDevice");
+                Assert.Equal("Select Provider", Get<Button>("cmdOpenDevice").Text);
+                Assert.True(Get<ComboBox>("cmbDeviceList").Enabled);
+            }
+
+            Environment.SetEnvironmentVariable("EPAD_PADS", "2");
+            Get<ComboBox>("cmbDeviceList").SelectedIndex = Usb;
+            Click("cmdOpenDevice");
+            Assert.Equal("Open Device", Get<Button>("cmdOpenDevice").Text);
+            Assert.Equal(new string[] { "Dev -0", "Dev -1" }, Get<ComboBox>("cmbDeviceNum").Items.Cast<string>());
+        }
+
+        [Fact]
+        public void G4_OpenDeviceShowsItsSizeAndResizesThePicture()
+        {
+            Get<ComboBox>("cmbDeviceList").SelectedIndex = Usb;
+            Click("cmdOpenDevice");
+            Get<CheckBox>("chkExclusive").Checked = true;
+            Click("cmdOpenDevice");
+            Assert.EndsWith("(exclusive)", PadWindow.Current.Text);
+            Assert.Equal("Device is 4.8 inches by 2.72 inches", Get<Label>("lblInfo").Text);
+            PictureBox pic = Get<PictureBox>("picSignature");
+            Assert.Equal(m_Form.Width / 2, pic.Width);
+            Assert.InRange(pic.Height, pic.Width / 2, pic.Width * 6 / 10);
+        }
+
+        [Theory]
+        [InlineData(Usb)]
+        [InlineData(Vision)]
+        public void G5_PadStrokesAreScaledIntoThePictureAndPenUpStartsANewStroke(int provider)
+        {
+            using (Customer watch = new Customer())
+            {
+                Open(provider);
+                Stroke(48, 240, 68);
+                Stroke(240, 432, 204);
+                Assert.True(Inked(144, 68));
+                Assert.True(Inked(336, 204));
+                Assert.False(Inked(240, 136));
+                Assert.Empty(watch.Messages);
+            }
+        }
+
+        [Fact]
+        public void G6_ClearWipesThePicture()
+        {
+            Open(Usb);
+            Stroke(48, 240, 68);
+            Click("cmdClear");
+            Assert.False(Inked(144, 68));
+        }
+
+        [Fact]
+        public void G7_ResetSelectionClosesDeviceAndProvider()
+        {
+            Open(Usb);
+            Click("cmdReset");
+            Assert.Null(PadWindow.Current);
+            Assert.Equal("Select Provider", Get<Button>("cmdOpenDevice").Text);
+            Assert.Empty(Get<ComboBox>("cmbDeviceNum").Items);
+            Click("cmdOpenDevice");
+            Assert.Equal("Open Device", Get<Button>("cmdOpenDevice").Text);
+        }
+
+        [Theory]
+        [InlineData(Usb)]
+        [InlineData(Vision)]
+        public void G8_ClosingTheWindowClosesTheOpenPad(int provider)
+        {
+            Open(provider);
+            Assert.NotNull(PadWindow.Current);
+            m_Form.Close();
+            Assert.Null(PadWindow.Current);
+        }
+    }
+}
