@@ -68,7 +68,9 @@ namespace AxGIIEPADLib
         /// </summary>
         public bool OpenProvider(ref string provider)
         {
-            for (int ii = 0; ii < s_Providers.Length && m_Provider == -1; ii += 2)
+            if (m_Provider != -1)
+                return false;
+            for (int ii = 0; ii < s_Providers.Length; ii += 2)
                 if (provider.StartsWith(s_Providers[ii]))
                     m_Provider = ii;
             return m_Provider != -1;

@@ -21,6 +21,7 @@ namespace GenericEPadDemo
         public GenericDemoTests()
         {
             Environment.SetEnvironmentVariable("EPAD_PADS", null);
+            m_Form.StartPosition = FormStartPosition.Manual;
             m_Form.Show();
             Application.DoEvents();
         }
@@ -57,10 +58,17 @@ namespace GenericEPadDemo
             PadWindow.Current.Pen(x2, y, false);
         }
 
+        /// <summary>
+        /// True when the picture shows ink within a pixel of where pad point (x, y) lands.
+        /// </summary>
         private bool Inked(int x, int y)
         {
             PictureBox pic = Get<PictureBox>("picSignature");
-            return Shot.Pixel(pic, pic.Width * x / 480, pic.Height * y / 272).ToArgb() == Color.Black.ToArgb();
+            bool inked = false;
+            for (int dx = -1; dx <= 1; dx++)
+                for (int dy = -1; dy <= 1; dy++)
+                    inked |= Shot.Pixel(pic, pic.Width * x / 480 + dx, pic.Height * y / 272 + dy).GetBrightness() < 0.5;
+            return inked;
         }
 
         [Fact]

@@ -149,8 +149,9 @@ namespace ePad_VisionDemo
         public void V5_AgreementIsCutAt940AndDisagreeCancels()
         {
             string agree = "";
-            for (int ii = 0; agree.Length < 1000; ii++)
+            for (int ii = 0; agree.Length < 941; ii++)
                 agree += ii + " ";
+            agree = agree.Substring(0, 941);
             ePadVisDemo demo = NewDemo(agree);
             Run(demo, Tap("OK"), Tap(Reviewed), Tap("Proceed"),
                 p => p.Shows(agree.Substring(0, 940)) && !p.Shows(agree.Substring(0, 941)) && p.Tap("Disagree"),

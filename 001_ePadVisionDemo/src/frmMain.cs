@@ -122,7 +122,7 @@ namespace ePad_VisionDemo
 			this.Controls.Add(this.txtAgreeText);
 			this.Controls.Add(this.lblAgreeText);
 			this.Name = "frmMain";
-			this.Text = "ePad-vision Compliance Text Demo";
+			this.Text = "Compliance Text Demo";
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);
 			this.ResumeLayout(false);
 			this.PerformLayout();
