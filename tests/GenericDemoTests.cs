@@ -112,18 +112,23 @@ namespace GenericEPadDemo
             Assert.Equal(new string[] { "Dev -0", "Dev -1" }, Get<ComboBox>("cmbDeviceNum").Items.Cast<string>());
         }
 
-        [Fact]
-        public void G4_OpenDeviceShowsItsSizeAndResizesThePicture()
+        [Theory]
+        [InlineData(Usb)]
+        [InlineData(Vision)]
+        public void G4_OpenDeviceOpensTheChosenPadShowsItsSizeAndResizesThePicture(int provider)
         {
-            Get<ComboBox>("cmbDeviceList").SelectedIndex = Usb;
+            Environment.SetEnvironmentVariable("EPAD_PADS", "2");
+            Get<ComboBox>("cmbDeviceList").SelectedIndex = provider;
             Click("cmdOpenDevice");
+            Get<ComboBox>("cmbDeviceNum").SelectedIndex = 1;
             Get<CheckBox>("chkExclusive").Checked = true;
             Click("cmdOpenDevice");
-            Assert.EndsWith("(exclusive)", PadWindow.Current.Text);
+            Assert.Contains("pad 1", PadWindow.Current.Text);
+            Assert.Equal(provider == Usb, PadWindow.Current.Text.EndsWith("(exclusive)"));
             Assert.Equal("Device is 4.8 inches by 2.72 inches", Get<Label>("lblInfo").Text);
             PictureBox pic = Get<PictureBox>("picSignature");
             Assert.Equal(m_Form.Width / 2, pic.Width);
-            Assert.InRange(pic.Height, pic.Width / 2, pic.Width * 6 / 10);
+            Assert.InRange(pic.Height, pic.Width * 272 / 480 - 1, pic.Width * 272 / 480 + 1);
         }
 
         [Theory]

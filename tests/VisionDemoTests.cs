@@ -241,18 +241,32 @@ namespace ePad_VisionDemo
             Assert.False(demo.Status);
         }
 
-        [Fact]
-        public void V10_ClosingTheFormSignalsTheWaitingScreenToReturn()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void V10_ClosingTheFormEndsTheFlowAndTheFormClosesOnceStartReturns(bool atChoice)
         {
             using (frmMain form = new frmMain())
             {
                 form.Show();
-                using (Customer customer = new Customer(Tap("OK"),
-                    p => { if (p.Shows(Reviewed)) form.Close(); return p.Shows(Reviewed); }))
+                bool stayed = false;
+                Func<PadWindow, bool> close = p =>
+                {
+                    if (!p.Shows(atChoice ? "Opt-out" : Reviewed))
+                        return false;
+                    form.Close();
+                    stayed = !form.IsDisposed;
+                    return true;
+                };
+                using (Customer customer = atChoice
+                    ? new Customer(Tap("Entering pin number"), close, When(Cancelled, "OK"))
+                    : new Customer(Tap("OK"), close))
                 {
                     ((Button)form.Controls["cmdStart"]).PerformClick();
                     Assert.Equal(0, customer.StepsLeft);
                 }
+                Assert.True(stayed);
+                Assert.True(form.IsDisposed);
                 Assert.Null(PadWindow.Current);
             }
         }

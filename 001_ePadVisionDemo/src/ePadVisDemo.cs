@@ -801,9 +801,7 @@ namespace ePad_VisionDemo
                 int nReturned = WaitForMultiEvents();
                 if (nReturned == 0)
                 {
-                    // When the form closes, the current choice is returned as it stands, which is
-                    // 2 unless a radio button was changed.
-                    return ret;
+                    return 0;
                 }
                 while (eventQ.Count > 0)
                 {

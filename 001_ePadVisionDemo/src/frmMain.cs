@@ -20,6 +20,8 @@ namespace ePad_VisionDemo
 		private System.Windows.Forms.Label lblStatus;
 
 		private ePadVisDemo m_Demo = new ePadVisDemo();
+		private bool m_bRunning = false;
+		private bool m_bCloseAsked = false;
 
 		public frmMain()
 		{
@@ -145,15 +147,27 @@ namespace ePad_VisionDemo
 			m_Demo.AgreeText = txtAgreeText.Text;
 			m_Demo.CompliText = txtCompliText.Text;
 			m_Demo.AffirmText = txtAffirmText.Text;
+			m_bRunning = true;
 			m_Demo.Start();
+			m_bRunning = false;
 			lblStatus.Text = m_Demo.Status ? "The customer signed." : "The customer did not sign.";
 			cmdStart.Enabled = true;
+			if (m_bCloseAsked)
+			{
+				Close();
+			}
 		}
 
 		private void frmMain_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			// Tells the screen that is waiting on the pad that the form is closing.
+			// Tells the screen that is waiting on the pad that the form is closing. While the flow
+			// runs the form stays until Start has returned, and then closes itself.
 			Win32.SetEvent(m_Demo.m_hCloseFormEvent);
+			if (m_bRunning)
+			{
+				m_bCloseAsked = true;
+				e.Cancel = true;
+			}
 		}
 	}
 }

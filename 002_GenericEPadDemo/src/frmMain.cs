@@ -466,10 +466,9 @@ namespace GenericEPadDemo
                 {
                     picSignature.Width = this.Width / 2;
                     // The height keeps the pad's aspect ratio. For a 5 by 3 inch pad on a
-                    // 600-pixel form, the width is 300 and the height is 300*3/5 = 180. Both
-                    // operands go through Convert.ToInt16, so a product above 32767 throws.
-                    // Fractional inch sizes are rounded before the divide.
-                    picSignature.Height = Convert.ToInt16(picSignature.Width * nY) / Convert.ToInt16(nX);
+                    // 600-pixel form, the width is 300 and the height is 300*3/5 = 180. The
+                    // result goes through Convert.ToInt16 once, so a height above 32767 throws.
+                    picSignature.Height = Convert.ToInt16(picSignature.Width * nY / nX);
                     // The old Graphics was bound to the previous size, so it is replaced. Anything
                     // already drawn is not redrawn after the resize.
                     g_PicGraphics.Dispose();
@@ -534,9 +533,7 @@ namespace GenericEPadDemo
                         {
                             try
                             {
-                                // Vision always opens device 0, whatever is selected in the device
-                                // list.
-                                vis.Open(0);
+                                vis.Open(deviceIndx);
                                 g_xMin = vis.SignatureDataRange.XRange.Min;
                                 g_xMax = vis.SignatureDataRange.XRange.Max;
                                 g_yMin = vis.SignatureDataRange.YRange.Min;
