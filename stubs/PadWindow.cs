@@ -36,6 +36,10 @@ namespace ePadStubs
         internal List<WidgetInfo> m_Keys;
         internal string m_Pin;
         internal string m_PinEnd;
+        /// <summary>
+        /// A touch of the screen's right corner, held until the next widget is drawn.
+        /// </summary>
+        internal bool m_RightCorner;
         private List<List<Point>> m_Strokes = new List<List<Point>>();
         private List<Point> m_Stroke;
         private bool m_PenDown;
@@ -159,8 +163,23 @@ namespace ePadStubs
                 PenData(x, y, down);
         }
 
+        /// <summary>
+        /// Touches the screen's top right corner (its last 20 by 20 pixels). The stand-in draws a
+        /// widget at once, so the touch is held and reported with the next widget the program
+        /// draws, as if it landed while that widget was being drawn.
+        /// </summary>
+        public void TouchRightCorner()
+        {
+            m_RightCorner = true;
+        }
+
         private void Touch(int x, int y)
         {
+            if (x >= LcdWidth - 20 && y < 20)
+            {
+                TouchRightCorner();
+                return;
+            }
             if (m_Keys != null)
             {
                 foreach (WidgetInfo k in m_Keys)

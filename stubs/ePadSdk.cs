@@ -16,6 +16,7 @@ namespace Interlink.ePad.ePadCore
     {
         USER_CANCELLED = 1,
         DEVICE_NOT_FOUND,
+        DEVICE_IN_USE,
         TIMEOUT,
         INVALID_PARAMETER
     }
@@ -160,6 +161,8 @@ namespace Interlink.ePad.ePadVision
     public class ePadVision
     {
         private static Dictionary<int, PadImage> s_Images = new Dictionary<int, PadImage>();
+        // The pads that a connection holds open; a pad takes one connection at a time.
+        private static List<int> s_Opened = new List<int>();
         internal PadWindow m_Pad;
         internal int m_Index;
 
@@ -202,6 +205,9 @@ namespace Interlink.ePad.ePadVision
         {
             if (index < 0 || index >= DeviceCount)
                 throw new ePadException(HERROR.DEVICE_NOT_FOUND);
+            if (s_Opened.Contains(index))
+                throw new ePadException(HERROR.DEVICE_IN_USE);
+            s_Opened.Add(index);
             m_Index = index;
             m_Pad = PadWindow.Open("Signature pad " + index);
             PadImage image;
@@ -219,7 +225,10 @@ namespace Interlink.ePad.ePadVision
         public void Close()
         {
             if (m_Pad != null)
+            {
                 m_Pad.Close();
+                s_Opened.Remove(m_Index);
+            }
             m_Pad = null;
         }
 
@@ -312,12 +321,19 @@ namespace Interlink.ePad.ePadVision
         }
 
         /// <summary>
-        /// Draws the widget and acknowledges it with WIDGET_EVENT_CANCELLED for its ID.
+        /// Draws the widget and acknowledges it with WIDGET_EVENT_CANCELLED for its ID. A right-corner
+        /// touch held by the pad is reported first, for this widget, as touched while it was drawn.
         /// </summary>
         public void CreateWidget(WidgetInfo info)
         {
             m_Vis.m_Pad.m_Widgets.Add(info);
             m_Vis.m_Pad.Invalidate();
+            if (m_Vis.m_Pad.m_RightCorner)
+            {
+                m_Vis.m_Pad.m_RightCorner = false;
+                m_Vis.Send(info.WidgetID, (EventType)info.WidgetType,
+                           EventCode.WIDGET_EVENT_SIGNATURE_RIGHT_CORNER_TOUCHED);
+            }
             m_Vis.Send(info.WidgetID, (EventType)info.WidgetType, EventCode.WIDGET_EVENT_CANCELLED);
         }
 
