@@ -231,13 +231,41 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V9_NoPadShowsTheMessageAndStatusStaysFalse()
+        public void V8_ARightCornerTouchWhileAScreenIsBuiltClosesThePadAndSignalsDone()
+        {
+            ePadVisDemo demo = NewDemo();
+            Run(demo, p => { p.TouchRightCorner(); return p.Tap("OK"); });
+            Assert.Equal(0, Win32.MsgWaitForMultipleObjects(1, new IntPtr[] { demo.m_DoneEvent }, false, 0, 0));
+            Assert.False(demo.Status);
+        }
+
+        [Fact]
+        public void V9_NoPadOrAFailedOpenShowsTheMessageAndStatusStaysFalse()
         {
             Environment.SetEnvironmentVariable("EPAD_PADS", "0");
             ePadVisDemo demo = NewDemo();
             Customer customer = Run(demo);
             Assert.Single(customer.Messages);
             Assert.StartsWith("ePad-vision Compliance Text Demo: No ePad-vision Device found", customer.Messages[0]);
+            Assert.False(demo.Status);
+
+            Environment.SetEnvironmentVariable("EPAD_PADS", null);
+            ePadVision other = new ePadVision();
+            other.Open(0);
+            try
+            {
+                demo = NewDemo();
+                using (customer = new Customer())
+                {
+                    demo.Start();
+                    Assert.Equal(new string[] { "ePad-vision Compliance Text Demo: ePad-vision device open failed." },
+                                 customer.Messages);
+                }
+            }
+            finally
+            {
+                other.Close();
+            }
             Assert.False(demo.Status);
         }
 

@@ -33,6 +33,14 @@ namespace ePad_VisionDemo
             return ToEvent(hEvent).Reset();
         }
 
+        public static bool CloseHandle(IntPtr hObject)
+        {
+            GCHandle handle = GCHandle.FromIntPtr(hObject);
+            ((EventWaitHandle)handle.Target).Close();
+            handle.Free();
+            return true;
+        }
+
         /// <summary>
         /// Returns the index of the handle that fired. Window messages cannot be watched here, so
         /// after a short slice with none fired it returns nCount, as for waiting input, and the

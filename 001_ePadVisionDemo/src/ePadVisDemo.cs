@@ -93,6 +93,14 @@ namespace ePad_VisionDemo
             return;
         }
 
+        // Destructor
+        ~ePadVisDemo()
+        {
+            Win32.CloseHandle(m_hWidgetFeedback);
+            Win32.CloseHandle(m_hCloseFormEvent);
+            Win32.CloseHandle(m_DoneEvent);
+        }
+
         #region signature and widget event handler, and MsgWaitForMultipleObjects
 
         /// <summary>
@@ -195,14 +203,16 @@ namespace ePad_VisionDemo
             {
                 try
                 {
-                    // An open failure is only reported to the user. Execution carries on with the
-                    // later device calls regardless.
+                    // An open failure is reported to the user and ends the flow, as when no
+                    // device is found.
                     vis.Open(0);  // device index
                 }
                 catch (ePadException )
                 {
                     MessageBox.Show("ePad-vision device open failed.", msgCaption,
                                     MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Status = ret;
+                    return;
                 }
 
                 vis.ScreenSaver.Stop();
@@ -272,79 +282,90 @@ namespace ePad_VisionDemo
                         }
                 }
                 
-                // screen1 returns the widget ID of the last radio button chosen: 2 for e-sign, 3
-                // for opt-out, 4 for PIN. Anything other than 2 or 4 goes to the cancellation
-                // message.
-                int nextstep = screen1();
-                bool canContinue = true;
-
-                //if not 2(electronic signature) or 4(continue e-signature with pin)
-                //we will show screen 5 for cancellation (msg type is 0)
-                if (nextstep == 2 || nextstep == 4)
+                try
                 {
-                    bool mframe = false;
-                    String pinNo;
-                    // On the PIN path the closing screen is shown in the middle of the flow:
-                    // message 2 if PIN entry failed, or message 3 to echo the PIN for checking.
-                    // When PIN entry succeeds the flow then goes on to screen2.
-                    if (nextstep == 4)
-                    {
-                        canContinue = PinPadScreen(out pinNo);
-                        if (canContinue == false)
-                        {
-                            screen5(2);
-                            canContinue = false;
-                        }
-                        else
-                        {
-                            screen5(3, pinNo);
-                        }
-                        // Tells screen2 that widgets were already cleared by screen5, so it must
-                        // not clear them and wait for an acknowledgement again.
-                        mframe = true;                       
-                    }
+                    // screen1 returns the widget ID of the last radio button chosen: 2 for e-sign, 3
+                    // for opt-out, 4 for PIN. Anything other than 2 or 4 goes to the cancellation
+                    // message.
+                    int nextstep = screen1();
+                    bool canContinue = true;
 
-                    // go to next screen: introduction screen
-                    if (canContinue && screen2(mframe))
+                    //if not 2(electronic signature) or 4(continue e-signature with pin)
+                    //we will show screen 5 for cancellation (msg type is 0)
+                    if (nextstep == 2 || nextstep == 4)
                     {
-                        if (screen3a())
+                        bool mframe = false;
+                        String pinNo;
+                        // On the PIN path the closing screen is shown in the middle of the flow:
+                        // message 2 if PIN entry failed, or message 3 to echo the PIN for checking.
+                        // When PIN entry succeeds the flow then goes on to screen2.
+                        if (nextstep == 4)
                         {
-                            // screen3 returns 1 only for Accept. A Decline (or a close event)
-                            // gives 0, which shows the cancellation message.
-                            int screen3res = screen3();
-                            if (screen3res == 1)
+                            canContinue = PinPadScreen(out pinNo);
+                            if (canContinue == false)
                             {
-                                // go to next screen: signing screen
-                                if (screen4())
+                                screen5(2);
+                                canContinue = false;
+                            }
+                            else
+                            {
+                                screen5(3, pinNo);
+                            }
+                            // Tells screen2 that widgets were already cleared by screen5, so it must
+                            // not clear them and wait for an acknowledgement again.
+                            mframe = true;                       
+                        }
+
+                        // go to next screen: introduction screen
+                        if (canContinue && screen2(mframe))
+                        {
+                            if (screen3a())
+                            {
+                                // screen3 returns 1 only for Accept. A Decline (or a close event)
+                                // gives 0, which shows the cancellation message.
+                                int screen3res = screen3();
+                                if (screen3res == 1)
                                 {
-                                    ret = true;
-                                    screen5(1);
+                                    // go to next screen: signing screen
+                                    if (screen4())
+                                    {
+                                        ret = true;
+                                        screen5(1);
+                                    }
+                                    else
+                                    {
+                                        screen5(0);
+                                    }
                                 }
-                                else
+                                else if (screen3res == 0)
                                 {
                                     screen5(0);
                                 }
                             }
-                            else if (screen3res == 0)
+                            else
                             {
                                 screen5(0);
                             }
                         }
-                        else
-                        {
-                            screen5(0);
-                        }
+                    }
+                    else
+                    {
+                        screen5(0);
                     }
                 }
-                else
+                catch (ePadException )
                 {
-                    screen5(0);
+                    // A right-corner touch while a screen is being built, or a close while the
+                    // reminder is deleted, cancels the flow. The device is still closed below.
                 }
 
                 // clean up
                 vis.Close();
 
-                // Signalled after vis.Close so a waiter never races the device shutdown.
+                // Stays false on every path except a completed signature. It is set before the
+                // signal, so a waiter woken by m_DoneEvent reads this run's outcome, and the
+                // signal comes after vis.Close so a waiter never races the device shutdown.
+                Status = ret;
                 Win32.SetEvent(m_DoneEvent);
             }
             else
@@ -352,11 +373,9 @@ namespace ePad_VisionDemo
                 MessageBox.Show("No ePad-vision Device found, please plug-in ePad-vision "
                     + "device and try again", msgCaption, MessageBoxButtons.OK,
                                 MessageBoxIcon.Error);
+                // No device was found, so the outcome stays false.
+                Status = ret;
             }
-
-            // Stays false on every path except a completed signature, including when no device was
-            // found.
-            Status = ret;
             return;
         }
         // wait for the event sent from widget indeititied with WID
@@ -367,6 +386,13 @@ namespace ePad_VisionDemo
             do
             {
                 int nReturned = WaitForMultiEvents();
+                if (nReturned == 0)
+                {
+                    // The form is closing. The signal is set again so that the screen's own wait
+                    // sees it and leaves the screen.
+                    Win32.SetEvent(m_hCloseFormEvent);
+                    return 0;
+                }
                 if (nReturned == 1)
                 {
                     while (eventQ.Count > 0)
@@ -407,6 +433,12 @@ namespace ePad_VisionDemo
             do
             {
                 int nReturned = WaitForMultiEvents();
+                if (nReturned == 0)
+                {
+                    // The form is closing, as in the overload above.
+                    Win32.SetEvent(m_hCloseFormEvent);
+                    return false;
+                }
                 if (nReturned == 1)
                 {
                     while (eventQ.Count > 0)
