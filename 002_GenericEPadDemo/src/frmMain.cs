@@ -385,6 +385,7 @@ namespace GenericEPadDemo
 				//be the first point in the line.
 				g_fFirstTouch = true;
 			}
+			blackPen.Dispose();
 
 			//Let the form or control know the last point drawn in a continuous
 			//line, so that we can avoid drawing it again.
@@ -437,6 +438,7 @@ namespace GenericEPadDemo
 				//be the first point in the line.
                 g_fFirstTouch = true;
 			}
+			blackPen.Dispose();
 
 			//Let the form or control know the last point drawn in a continuous
 			//line, so that we can avoid drawing it again.
