@@ -112,8 +112,6 @@ namespace ePad_VisionDemo
         /// <param name="timeStamp">Time stamp of the point.</param>
         private void SignatureDataHandler(int xAxis, int yAxis, int pressure, int timeStamp)
         {
-            string format = "{0:x}, {1:x}, {2:x}, {3:x};\n";
-            String result = String.Format(format, xAxis, yAxis, pressure, timeStamp);
         }
 
         /// <summary>
@@ -144,9 +142,6 @@ namespace ePad_VisionDemo
         private void WidgetDataHandler(byte widgetID, EventType widgetType,
                                        EventCode eventCode, byte[] data)
         {
-            string format = "Widget ID: {0}, Type: {1}, Event: {2};\n";
-            String result = String.Format(format, widgetID, widgetType, eventCode);
-
             eventData eButtonEvent = new eventData(widgetID, widgetType, eventCode);
             // The queue is created on the first notification rather than in the constructor.
             if (null == eventQ)
@@ -305,7 +300,6 @@ namespace ePad_VisionDemo
                             if (canContinue == false)
                             {
                                 screen5(2);
-                                canContinue = false;
                             }
                             else
                             {
@@ -476,7 +470,7 @@ namespace ePad_VisionDemo
             }
             while (eventQ.Count > 0)
             {
-                eventData button = (eventData)eventQ.Dequeue();
+                eventQ.Dequeue();
             }
             Win32.ResetEvent(m_hWidgetFeedback);
 
@@ -492,15 +486,10 @@ namespace ePad_VisionDemo
             vis.SignaturePad.EnableBackgroundImage = false;
 
             WidgetInfo winfo = new WidgetInfo();
-
-            LCDColor widbkColor;
-
-            winfo = new WidgetInfo();
             winfo.BgColor.Red = 184;
             winfo.BgColor.Green = 181;
             winfo.BgColor.Blue = 187;
             winfo.BgColor.Alpha = 255;
-            widbkColor = winfo.BgColor;
 
             // The text widget holds at most 940 characters, so longer agreement text is cut there.
             // The field itself is shortened, so later reads see the cut text.
@@ -629,7 +618,7 @@ namespace ePad_VisionDemo
             }
             while (eventQ.Count > 0)
             {
-                eventData button = (eventData)eventQ.Dequeue();
+                eventQ.Dequeue();
             }
             Win32.ResetEvent(m_hWidgetFeedback);
 
@@ -848,7 +837,7 @@ namespace ePad_VisionDemo
                     {
                         // Any radio change counts, whichever widget sent it. The last one before
                         // OK wins.
-                        ret = (int)button.m_wid;
+                        ret = button.m_wid;
                     }
                 }
                 Win32.ResetEvent(m_hWidgetFeedback);
@@ -865,7 +854,6 @@ namespace ePad_VisionDemo
             const String msg3 = "Please review the agreement and check the appropriate box when ready.";
             const String msg4 = "I have reviewed the agreement in its entirety.";
             const String msg5 = "I requested an optional printed copy of the agreement.";
-            bool ret = false;
 
             if (!bPinPad)
             {
@@ -879,7 +867,7 @@ namespace ePad_VisionDemo
                 }
                 while (eventQ.Count > 0)
                 {
-                    eventData button = (eventData)eventQ.Dequeue();
+                    eventQ.Dequeue();
                 }
                 Win32.ResetEvent(m_hWidgetFeedback);
             }
@@ -1040,10 +1028,10 @@ namespace ePad_VisionDemo
                             if (winfo3.WidgetID != 0)
                             {
                                 m_WaitingForWidgetEvent = true;
-                                vis.Widgets.DeleteWidget(16);
+                                vis.Widgets.DeleteWidget(winfo3.WidgetID);
                                 // Deleting a widget is acknowledged with WIDGET_EVENT_ACK, which
                                 // has to arrive before the queue is used again.
-                                if (WaitForWidgetEvent(16, EventCode.WIDGET_EVENT_ACK) == false)
+                                if (WaitForWidgetEvent(winfo3.WidgetID, EventCode.WIDGET_EVENT_ACK) == false)
                                 {
                                     throw new ePadException(HERROR.USER_CANCELLED);
                                 }
@@ -1088,8 +1076,7 @@ namespace ePad_VisionDemo
             }
             while (true);
 
-            ret = true;
-            return ret;
+            return true;
         }
 
         // third screen: yes/No
@@ -1106,7 +1093,7 @@ namespace ePad_VisionDemo
             }
             while (eventQ.Count > 0)
             {
-                eventData button = (eventData)eventQ.Dequeue();
+                eventQ.Dequeue();
             }
             Win32.ResetEvent(m_hWidgetFeedback);
 
@@ -1201,8 +1188,6 @@ namespace ePad_VisionDemo
             vis.Widgets.CreateWidget(winfo5);
             WaitForWidgetEvent(winfo5.WidgetID, EventCode.WIDGET_EVENT_CANCELLED);
 
-            checkbox_state = 0;
-            acpt_state = 0;
             do
             {
                 m_WaitingForWidgetEvent = true;
@@ -1254,7 +1239,7 @@ namespace ePad_VisionDemo
             }
             while (eventQ.Count > 0)
             {
-                eventData button = (eventData)eventQ.Dequeue();
+                eventQ.Dequeue();
             }
             Win32.ResetEvent(m_hWidgetFeedback);
 
@@ -1394,8 +1379,6 @@ namespace ePad_VisionDemo
             iRegion.ShowInkTrails = true;
             iRegion.InkTrailsTimeout = 0;
             vis.SignaturePad.InkRegion = iRegion;
-            checkbox_state = 0;
-            reject_state = 0;
             do
             {
                 m_WaitingForWidgetEvent = true;
@@ -1461,7 +1444,7 @@ namespace ePad_VisionDemo
                 }
                 while (eventQ.Count > 0)
                 {
-                    eventData button = (eventData)eventQ.Dequeue();
+                    eventQ.Dequeue();
                 }
             }
             Win32.ResetEvent(m_hWidgetFeedback);
@@ -1565,7 +1548,7 @@ namespace ePad_VisionDemo
             }
             while (eventQ.Count > 0)
             {
-                eventData button = (eventData)eventQ.Dequeue();
+                eventQ.Dequeue();
             }
             Win32.ResetEvent(m_hWidgetFeedback);
         }
