@@ -212,7 +212,7 @@ namespace ePad_VisionDemo
 
                 vis.ScreenSaver.Stop();
                 vis.SignaturePad.EnableBackgroundImage = false;
-                // setup and set custmized signature background image
+                // setup and set customized signature background image
                 Guid current_img = vis.SignaturePad.CustomizedBackgroundImageID;
                 // Uploading the bitmap under myguid makes the next run skip this step, because the
                 // pad then reports the same ID.
@@ -372,7 +372,7 @@ namespace ePad_VisionDemo
             }
             return;
         }
-        // wait for the event sent from widget indeititied with WID
+        // wait for the event sent from widget identified with WID
         public int WaitForWidgetEvent(byte wid, EventCode expectCode1, EventCode expectCode2)
         {
             int widgetEventReturn = 0;
@@ -420,7 +420,7 @@ namespace ePad_VisionDemo
             return widgetEventReturn;
         }
 
-        // wait for the event sent from widget indeititied with WID
+        // wait for the event sent from widget identified with WID
         public bool WaitForWidgetEvent(byte wid, EventCode expectCode)
         {
             bool gotEvent = false;
@@ -568,7 +568,7 @@ namespace ePad_VisionDemo
                 throw new ePadException(HERROR.USER_CANCELLED);
             }
 
-            bool signatureDone = false;
+            bool choiceDone = false;
             do
             {
                 m_WaitingForWidgetEvent = true;
@@ -584,21 +584,21 @@ namespace ePad_VisionDemo
                     if (button.m_wid == disAgreebtn.WidgetID &&
                             button.m_ecode == EventCode.WIDGET_EVENT_BUTTON_CLICKED)
                     {
-                        signatureDone = true;
+                        choiceDone = true;
                         bAgreeSelected = false;
                         break;
                     }
                     else if (button.m_wid == Agreebtn.WidgetID &&
                             button.m_ecode == EventCode.WIDGET_EVENT_BUTTON_CLICKED)
                     {
-                        signatureDone = true;
+                        choiceDone = true;
                         bAgreeSelected = true;
                         break;
                     }
                 }
                 Win32.ResetEvent(m_hWidgetFeedback);
             }
-            while (!signatureDone);
+            while (!choiceDone);
 
             return bAgreeSelected;
         }
@@ -1099,7 +1099,7 @@ namespace ePad_VisionDemo
 
             InkRegion iRegion = vis.SignaturePad.InkRegion;
             iRegion.Enabled = false;
-            byte checkbox_state = 0;
+            byte decline_state = 0;
             byte acpt_state = 0;
             vis.SignaturePad.InkRegion = iRegion;
             vis.SignaturePad.EnableBackgroundImage = false;
@@ -1208,14 +1208,14 @@ namespace ePad_VisionDemo
                     }
                     else if (button.m_wid == winfo5.WidgetID)
                     {
-                        checkbox_state = (byte)button.m_ecode;
+                        decline_state = (byte)button.m_ecode;
                         break;
                     }
 
                 }
                 Win32.ResetEvent(m_hWidgetFeedback);
             }
-            while (checkbox_state == 0 && acpt_state == 0);
+            while (decline_state == 0 && acpt_state == 0);
 
             if (acpt_state == (byte)EventCode.WIDGET_EVENT_BUTTON_CLICKED)
             {
@@ -1245,7 +1245,7 @@ namespace ePad_VisionDemo
 
             InkRegion iRegion = vis.SignaturePad.InkRegion;
             iRegion.Enabled = false;
-            byte checkbox_state = 0;
+            byte ok_state = 0;
             byte reject_state = 0;
             vis.SignaturePad.InkRegion = iRegion;
             // Pauses after turning ink off so the pad settles before the new widgets are drawn.
@@ -1393,7 +1393,7 @@ namespace ePad_VisionDemo
                     if (button.m_wid == winfo6.WidgetID &&
                         button.m_ecode == EventCode.WIDGET_EVENT_BUTTON_CLICKED)
                     {
-                        checkbox_state = (byte)button.m_ecode;
+                        ok_state = (byte)button.m_ecode;
                         break;
                     }
                     else if (button.m_wid == winfo4.WidgetID)
@@ -1411,7 +1411,7 @@ namespace ePad_VisionDemo
                     }
                 }
                 Win32.ResetEvent(m_hWidgetFeedback);
-            } while (checkbox_state == 0 && reject_state == 0);
+            } while (ok_state == 0 && reject_state == 0);
             if (reject_state == (byte)EventCode.WIDGET_EVENT_BUTTON_CLICKED)
             {
                 ret = false;
