@@ -282,14 +282,14 @@ namespace GenericEPadDemo
 			cmbDeviceList.SelectedIndex = -1;
 			cmbDeviceNum.SelectedIndex = -1;
 			cmdClear.Enabled = false;
-            int indx = this.axGIIEPad1.GetNumProviders();
+            int nums = this.axGIIEPad1.GetNumProviders();
 
             // add vision as a provider into the device list
             vis = new ePadVision();
             vis.SignatureDataEvent += new SignatureDataDelegate(SignatureDataHandler);
             g_visIndx = -1;
             g_useVision = false;
-            for (int ii = 0; ii < indx; ii++)
+            for (int ii = 0; ii < nums; ii++)
             {
                 // Provider indices are passed to the control as Int16.
                 string GUID = this.axGIIEPad1.GetProviderClassID(Convert.ToInt16(ii));
@@ -305,10 +305,10 @@ namespace GenericEPadDemo
                 g_visIndx = cmbDeviceList.Items.Add("{AC57EF90-C108-417f-A43B-E01613A93BD5} - " + visDesc);
                 // The count is bumped so the first entry is selected even when the only provider
                 // is vision.
-                indx += 1;
+                nums += 1;
             }
 
-			if(indx > 0)
+			if(nums > 0)
 			{
 				cmbDeviceList.SelectedIndex = 0;
 			}
@@ -348,11 +348,11 @@ namespace GenericEPadDemo
 			Pen blackPen = new Pen(Color.Black, 1);
 
 			// Maps a raw pad coordinate into picture-box pixels. With a data range of 0..2000 and
-			// a width of 200, a raw x of 1500 gives 200*1500/2000 = 150. The cast to long makes
-			// the multiply happen before the divide without overflowing int. If max equals min,
+			// a width of 200, a raw x of 1500 gives 200*1500/2000 = 150. The ranges are long, so
+			// the multiply happens in long before the divide without overflowing int. If max equals min,
 			// this throws a divide-by-zero.
-			newX = (long)picSignature.Width*(xAxis - g_xMin)/(g_xMax - g_xMin);
-			newY = (long)picSignature.Height*(yAxis - g_yMin)/(g_yMax - g_yMin);
+			newX = picSignature.Width*(xAxis - g_xMin)/(g_xMax - g_xMin);
+			newY = picSignature.Height*(yAxis - g_yMin)/(g_yMax - g_yMin);
 
 			if((newX > picSignature.Width) || (newX < 0))
 			{
@@ -360,7 +360,7 @@ namespace GenericEPadDemo
 			}
 			// Zero pressure marks pen-up. It ends the current stroke, so the next touch starts a
 			// new one instead of joining the previous stroke.
-			if(0 != (int)pressure)
+			if(0 != pressure)
 			{
 				//Avoid drawing a line from the last point in the signature to this new initial point
 				if(false != g_fFirstTouch)
@@ -406,8 +406,8 @@ namespace GenericEPadDemo
             // This is the same scaling as the vision handler, applied to the ActiveX event's abs_x
             // and abs_y. The ranges come from the ConnGetDataRange calls made when the connection
             // opens.
-            newX = (long)picSignature.Width * (e.abs_x - g_xMin) / (g_xMax - g_xMin);
-			newY = (long)picSignature.Height*(e.abs_y - g_yMin)/(g_yMax - g_yMin);
+            newX = picSignature.Width * (e.abs_x - g_xMin) / (g_xMax - g_xMin);
+			newY = picSignature.Height*(e.abs_y - g_yMin)/(g_yMax - g_yMin);
 
 			if((newX > picSignature.Width) || (newX < 0))
 			{
