@@ -9,8 +9,7 @@ using Xunit;
 namespace GenericEPadDemo
 {
     /// <summary>
-    /// Jobs G1 to G8: frmMain itself, its controls found by name and clicked, with the pad
-    /// stand-ins behind it.
+    /// frmMain itself, its controls found by name and clicked, with the pad stand-ins behind it.
     /// </summary>
     public class GenericDemoTests : IDisposable
     {
@@ -72,7 +71,7 @@ namespace GenericEPadDemo
         }
 
         [Fact]
-        public void G1_TheListHoldsTheControlsProvidersThenTheVisionEntry()
+        public void TheListHoldsTheControlsProvidersThenTheVisionEntry()
         {
             ComboBox list = Get<ComboBox>("cmbDeviceList");
             Assert.Equal(3, list.Items.Count);
@@ -82,7 +81,7 @@ namespace GenericEPadDemo
         }
 
         [Fact]
-        public void G2_ExclusiveOpenIsHiddenOnlyForTheRS232Provider()
+        public void ExclusiveOpenIsHiddenOnlyForTheRS232Provider()
         {
             CheckBox exclusive = Get<CheckBox>("chkExclusive");
             foreach (int provider in new int[] { Usb, 0, Vision })
@@ -94,7 +93,7 @@ namespace GenericEPadDemo
         }
 
         [Fact]
-        public void G3_SelectProviderListsItsDevicesAndClosesOneWithNone()
+        public void SelectProviderListsItsDevicesAndClosesOneWithNone()
         {
             Environment.SetEnvironmentVariable("EPAD_PADS", "0");
             foreach (int provider in new int[] { Usb, Vision })
@@ -115,7 +114,7 @@ namespace GenericEPadDemo
         [Theory]
         [InlineData(Usb)]
         [InlineData(Vision)]
-        public void G4_OpenDeviceOpensTheChosenPadShowsItsSizeAndResizesThePicture(int provider)
+        public void OpenDeviceOpensTheChosenPadShowsItsSizeAndResizesThePicture(int provider)
         {
             Environment.SetEnvironmentVariable("EPAD_PADS", "2");
             Get<ComboBox>("cmbDeviceList").SelectedIndex = provider;
@@ -134,7 +133,7 @@ namespace GenericEPadDemo
         [Theory]
         [InlineData(Usb)]
         [InlineData(Vision)]
-        public void G5_PadStrokesAreScaledIntoThePictureAndPenUpStartsANewStroke(int provider)
+        public void PadStrokesAreScaledIntoThePictureAndPenUpStartsANewStroke(int provider)
         {
             using (Customer watch = new Customer())
             {
@@ -149,7 +148,7 @@ namespace GenericEPadDemo
         }
 
         [Fact]
-        public void G6_ClearWipesThePicture()
+        public void ClearWipesThePicture()
         {
             Open(Usb);
             Stroke(48, 240, 68);
@@ -158,7 +157,7 @@ namespace GenericEPadDemo
         }
 
         [Fact]
-        public void G7_ResetSelectionClosesDeviceAndProvider()
+        public void ResetSelectionClosesDeviceAndProvider()
         {
             Open(Usb);
             Click("cmdReset");
@@ -172,7 +171,7 @@ namespace GenericEPadDemo
         [Theory]
         [InlineData(Usb)]
         [InlineData(Vision)]
-        public void G8_ClosingTheWindowClosesTheOpenPad(int provider)
+        public void ClosingTheWindowClosesTheOpenPad(int provider)
         {
             Open(provider);
             Assert.NotNull(PadWindow.Current);

@@ -10,8 +10,7 @@ using Xunit;
 namespace ePad_VisionDemo
 {
     /// <summary>
-    /// Jobs V1 to V10: the compliance flow of ePadVisDemo, run on the pad stand-in with a test
-    /// playing the customer.
+    /// The compliance flow of ePadVisDemo, run on the pad stand-in with a test playing the customer.
     /// </summary>
     public class VisionDemoTests
     {
@@ -85,7 +84,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V1_StartOnTheFormRunsTheFlowWithItsTexts()
+        public void StartOnTheFormRunsTheFlowWithItsTexts()
         {
             using (frmMain form = new frmMain())
             {
@@ -105,7 +104,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V2_TheLastScreenOneChoiceDecidesWhereTheFlowGoes()
+        public void TheLastScreenOneChoiceDecidesWhereTheFlowGoes()
         {
             ePadVisDemo demo = NewDemo();
             Run(demo, Tap("Opt-out"), Tap("OK"), When(Cancelled, "OK"));
@@ -118,7 +117,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V3_AnEnteredPinIsEchoedAndTheFlowGoesOn()
+        public void AnEnteredPinIsEchoedAndTheFlowGoesOn()
         {
             ePadVisDemo demo = NewDemo();
             Run(demo, Tap("Entering pin number"), Tap("OK"), Tap("7"), Tap("0"), Tap("4"), Tap("OK"),
@@ -127,7 +126,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V3_CancelledPinShowsTheMessageAndEndsTheFlow()
+        public void CancelledPinShowsTheMessageAndEndsTheFlow()
         {
             ePadVisDemo demo = NewDemo();
             Run(demo, Tap("Entering pin number"), Tap("OK"), Tap("5"), Tap("Cancel"),
@@ -136,7 +135,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V4_TheReminderShowsOnlyWhileBox13IsUnchecked()
+        public void TheReminderShowsOnlyWhileBox13IsUnchecked()
         {
             ePadVisDemo demo = NewDemo();
             Run(demo, Tap("OK"), Tap("Proceed"), p => p.Shows(Reminder) && p.Tap(Reviewed),
@@ -146,7 +145,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V5_AgreementIsCutAt940AndDisagreeCancels()
+        public void AgreementIsCutAt940AndDisagreeCancels()
         {
             string agree = "";
             for (int ii = 0; agree.Length < 941; ii++)
@@ -161,7 +160,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V6_DecliningTheComplianceTextCancels()
+        public void DecliningTheComplianceTextCancels()
         {
             ePadVisDemo demo = NewDemo();
             Run(demo, Tap("OK"), Tap(Reviewed), Tap("Proceed"), Tap("Agree"), When(Compli, "Decline"),
@@ -170,7 +169,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V7_SigningShowsTheBackgroundInksClearsAndCancels()
+        public void SigningShowsTheBackgroundInksClearsAndCancels()
         {
             Color background = Color.Empty, inked = Color.Empty, cleared = Color.Empty;
             ePadVisDemo demo = NewDemo();
@@ -184,7 +183,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V7_TheBackgroundIsUploadedOnlyWhenThePadHoldsAnotherID()
+        public void TheBackgroundIsUploadedOnlyWhenThePadHoldsAnotherID()
         {
             foreach (Guid held in new Guid[] { SignGuid, Guid.NewGuid() })
             {
@@ -216,7 +215,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V8_SigningSetsStatusAndSignalsDoneAfterTheDeviceIsClosed()
+        public void SigningSetsStatusAndSignalsDoneAfterTheDeviceIsClosed()
         {
             ePadVisDemo demo = NewDemo();
             int doneWhileRunning = -1;
@@ -231,7 +230,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V8_ARightCornerTouchWhileAScreenIsBuiltClosesThePadAndSignalsDone()
+        public void ARightCornerTouchWhileAScreenIsBuiltClosesThePadAndSignalsDone()
         {
             ePadVisDemo demo = NewDemo();
             Run(demo, p => { p.TouchRightCorner(); return p.Tap("OK"); });
@@ -240,7 +239,7 @@ namespace ePad_VisionDemo
         }
 
         [Fact]
-        public void V9_NoPadOrAFailedOpenShowsTheMessageAndStatusStaysFalse()
+        public void NoPadOrAFailedOpenShowsTheMessageAndStatusStaysFalse()
         {
             Environment.SetEnvironmentVariable("EPAD_PADS", "0");
             ePadVisDemo demo = NewDemo();
@@ -272,7 +271,7 @@ namespace ePad_VisionDemo
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void V10_ClosingTheFormEndsTheFlowAndTheFormClosesOnceStartReturns(bool atChoice)
+        public void ClosingTheFormEndsTheFlowAndTheFormClosesOnceStartReturns(bool atChoice)
         {
             using (frmMain form = new frmMain())
             {
